@@ -1,10 +1,13 @@
 // The host's part, since BepInEx and the game cannot be had here: loads the plugin as the loader does, then plays
 // one level of the game's stand-in and prints what the plugin made of it.
-//   dotnet run --project example -- [--players N] GAME LEVEL ENEMY...
+//   dotnet run --project example -- [--players N | --join ACTOR] GAME LEVEL ENEMY...
 // GAME/BepInEx/plugins and GAME/BepInEx/config are the plugin's paths. With --players N this client is the master
-// of a room of N players: the RPCs sent to the others are printed, and one more player joins after the first frame.
+// of a room of N players: the RPCs sent to the others are printed, and one more player joins after the first frame;
+// the RPCs sent to that player are kept in GAME/room.txt. With --join ACTOR this client is that player, joining the
+// master's room: before its level is ready it receives the RPCs kept in GAME/room.txt.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using BepInEx;
@@ -14,17 +17,18 @@ using Photon.Realtime;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-int players = 0;
-if (args.Length > 1 && args[0] == "--players")
+int players = 0, joinAs = 0;
+if (args.Length > 1 && args[0] is "--players" or "--join")
 {
-    players = int.Parse(args[1]);
+    (players, joinAs) = args[0] == "--players" ? (int.Parse(args[1]), 0) : (0, int.Parse(args[1]));
     args = args[2..];
 }
 if (args.Length < 2)
 {
-    Console.Error.WriteLine("usage: dotnet run --project example -- [--players N] GAME LEVEL ENEMY...");
+    Console.Error.WriteLine("usage: dotnet run --project example -- [--players N | --join ACTOR] GAME LEVEL ENEMY...");
     return 2;
 }
+string room = Path.Combine(args[0], "room.txt");
 
 Paths.PluginPath = Directory.CreateDirectory(Path.Combine(args[0], "BepInEx", "plugins")).FullName;
 Paths.ConfigPath = Directory.CreateDirectory(Path.Combine(args[0], "BepInEx", "config")).FullName;
@@ -34,6 +38,12 @@ if (players > 0)
     PhotonNetwork.PlayerList = Enumerable.Range(1, players).Select(n => new Player(n, "Player " + n)).ToArray();
     PhotonNetwork.LocalPlayer = PhotonNetwork.PlayerList[0];
 }
+if (joinAs > 0)
+{
+    (GameManager.multiplayer, PhotonNetwork.IsMasterClient) = (true, false);
+    PhotonNetwork.LocalPlayer = new Player(joinAs, "Player " + joinAs);
+    PhotonNetwork.PlayerList = new[] { new Player(1, "Player 1"), PhotonNetwork.LocalPlayer };
+}
 new GameObject("BepInEx_Manager").AddComponent<ModBase>();
 
 RunManager.instance.levelsCompleted = int.Parse(args[1]) - 1;
@@ -41,6 +51,14 @@ new GameObject("Level Generator").AddComponent<LevelGenerator>();
 List<EnemyParent> enemies = args[2..].Select(EnemyDirector.instance.SpawnEnemy).ToList();
 enemies.ForEach(enemy => enemy.SpawnRPC());
 LevelGenerator.Instance.GenerateDone();
+if (joinAs > 0)
+{
+    foreach (string[] rpc in File.ReadAllLines(room).Select(line => line.Split('|')))
+    {
+        Console.WriteLine($"Received before the level is ready: {string.Join(", ", rpc)}");
+        LevelGenerator.Instance.GetComponent<PhotonView>().Receive(rpc[0], rpc[1..].Select(Parse).ToArray());
+    }
+}
 MonoBehaviour.RunFrame();
 enemies.ForEach(enemy => Console.WriteLine(Describe(enemy)));
 
@@ -52,6 +70,8 @@ if (players > 0)
     PhotonNetwork.PlayerList = PhotonNetwork.PlayerList.Append(joiner).ToArray();
     foreach (MonoBehaviourPunCallbacks callbacks in Object.FindObjectsOfType<MonoBehaviourPunCallbacks>()) callbacks.OnPlayerEnteredRoom(joiner);
     for (int frame = 0; frame < 10 && !PhotonNetwork.SentRpcs.Skip(shown).Any(rpc => rpc.method == "SyncBerserkerToPlayer"); frame++) MonoBehaviour.RunFrame();
+    File.WriteAllLines(room, PhotonNetwork.SentRpcs.Skip(shown).Select(rpc =>
+        string.Join("|", rpc.parameters.Select(p => Convert.ToString(p, CultureInfo.InvariantCulture)).Prepend(rpc.method))));
     ShowRpcs();
 }
 
@@ -65,7 +85,7 @@ foreach (EnemyParent enemy in enemies.Where(e => e.enemyName is "Spewer" or "Fre
         else
             enemy.Enemy.transform.parent.GetChild(2).GetChild(3).GetChild(0).GetChild(3).localPosition = new Vector3(0f, 0f, open ? 0.5f : 0f);
         MonoBehaviour.RunFrame();
-        IEnumerable<string> auras = Object.FindObjectsOfType<ParticleSystem>().Where(p => p.name.StartsWith("BerserkerAura")).Select(p => p.isPlaying ? "playing" : "stopped");
+        IEnumerable<string> auras = Object.FindObjectsOfType<ParticleSystem>().Where(p => p.name.StartsWith("BerserkerAura")).Select(p => p.isPlaying ? "playing" : "stopped").DefaultIfEmpty("none");
         Console.WriteLine($"{enemy.enemyName} mouth {(open ? "open" : "closed")}: aura {string.Join(", ", auras)}");
     }
 }
@@ -80,7 +100,11 @@ foreach (EnemyParent enemy in enemies)
         .Select(v => $"{v.name} at {v.transform.position} worth {v.valuePreset.valueMin:F0} to {v.valuePreset.valueMax:F0}");
     Console.WriteLine($"Killed {enemy.enemyName}: dropped {string.Join("; ", drops.DefaultIfEmpty("nothing"))} - despawn timer {enemy.DespawnedTimer:F1}");
 }
+if (players > 0) ShowRpcs();
 return 0;
+
+static object Parse(string value) =>
+    bool.TryParse(value, out bool b) ? b : int.TryParse(value, out int i) ? (object)i : float.Parse(value, CultureInfo.InvariantCulture);
 
 void ShowRpcs()
 {
