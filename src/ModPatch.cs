@@ -73,6 +73,7 @@ internal class ModPatch
         if (SemiFunc.RunIsLevel())
         {
             _berserkerChosen = null;
+            enemyIndexes.Clear();
             // The manager is reused if it is already on the LevelGenerator, so repeated level
             // loads do not stack components.
             berserkerScript = LevelGenerator.Instance.gameObject.GetComponent<BerserkerManager>();
