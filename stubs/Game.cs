@@ -124,7 +124,7 @@ public class EnemyDirector
     }
 }
 
-public enum EnemyState { Spawn, Roaming, Despawn }
+public enum EnemyState { Spawn, Despawn }
 
 public class EnemyParent : MonoBehaviour
 {

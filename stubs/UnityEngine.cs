@@ -273,7 +273,6 @@ namespace UnityEngine
 
         public bool HasProperty(string name) => properties.ContainsKey(name);
         public void SetFloat(string name, float value) => properties[name] = value;
-        public float GetFloat(string name) => (float)properties[name];
         public void SetColor(string name, Color value) => properties[name] = value;
         public Color GetColor(string name) => (Color)properties[name];
         public void SetTexture(string name, Texture value) => properties[name] = value;
@@ -323,8 +322,8 @@ namespace UnityEngine
     }
 
     public enum TextureFormat { RGBA32 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
+    public enum FilterMode { Trilinear }
+    public enum TextureWrapMode { Clamp }
 
     public struct Vector3
     {
