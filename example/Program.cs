@@ -1,5 +1,5 @@
 // The host's part, since BepInEx and the game cannot be had here: loads the plugin as the loader does, then plays
-// one level of the game's stand-in and prints what the plugin made of it.
+// one level of the game's stand-in (or several in turn: LEVEL as 12,13,14) and prints what the plugin made of it.
 //   dotnet run --project example -- [--players N | --join ACTOR] GAME LEVEL ENEMY...
 // GAME/BepInEx/plugins and GAME/BepInEx/config are the plugin's paths. With --players N this client is the master
 // of a room of N players: the RPCs sent to the others are printed, and one more player joins after the first frame;
@@ -46,11 +46,24 @@ if (joinAs > 0)
 }
 new GameObject("BepInEx_Manager").AddComponent<ModBase>();
 
-RunManager.instance.levelsCompleted = int.Parse(args[1]) - 1;
-new GameObject("Level Generator").AddComponent<LevelGenerator>();
-List<EnemyParent> enemies = args[2..].Select(EnemyDirector.instance.SpawnEnemy).ToList();
-enemies.ForEach(enemy => enemy.SpawnRPC());
-LevelGenerator.Instance.GenerateDone();
+List<EnemyParent> enemies = new();
+foreach (string level in args[1].Split(','))
+{
+    if (enemies.Count > 0)
+    {
+        // The level before is printed, then put away as the game does when the next one loads.
+        enemies.ForEach(enemy => Console.WriteLine(Describe(enemy)));
+        LevelGenerator.Instance.gameObject.SetActive(false);
+        enemies[0].transform.parent.gameObject.SetActive(false);
+        EnemyDirector.instance = new EnemyDirector();
+    }
+    RunManager.instance.levelsCompleted = int.Parse(level) - 1;
+    Console.WriteLine($"Level {level}");
+    new GameObject("Level Generator").AddComponent<LevelGenerator>();
+    enemies = args[2..].Select(EnemyDirector.instance.SpawnEnemy).ToList();
+    enemies.ForEach(enemy => enemy.SpawnRPC());
+    LevelGenerator.Instance.GenerateDone();
+}
 if (joinAs > 0)
 {
     foreach (string[] rpc in File.ReadAllLines(room).Select(line => line.Split('|')))

@@ -29,7 +29,8 @@ internal class BerserkerManager : MonoBehaviourPunCallbacks
     static Transform berserkerChosenTransform;
     /// <summary>
     /// This is shared by every berserker. SetBerserkerSmoke overwrites it, so it always refers to
-    /// the aura created most recently.
+    /// the aura created most recently. Update reads each enemy's own aura from its
+    /// BerserkerController instead.
     /// </summary>
     static ParticleSystem berserkerParticlesObjPS;
 
@@ -83,6 +84,8 @@ internal class BerserkerManager : MonoBehaviourPunCallbacks
                     // If got the Enemy Parent script
                     if (enemyScriptParent != null)
                     {
+                        // This enemy's own aura, none unless it is a berserker.
+                        ParticleSystem berserkerParticlesObjPS = enemyScriptParent.GetComponent<BerserkerController>()?.berserkerParticlesObjPS;
                         // Special effects
                         // Freddy Fazbear
                         try
@@ -535,6 +538,7 @@ internal class BerserkerManager : MonoBehaviourPunCallbacks
 
         // Berserker particle system type variable
         berserkerParticlesObjPS = BerserkerParticlesObj.GetComponent<ParticleSystem>();
+        enemy.GetComponent<BerserkerController>().berserkerParticlesObjPS = berserkerParticlesObjPS;
 
         // Set parent and position of Berserker particles
         if (berserkerParticleParent != null)
@@ -653,7 +657,8 @@ internal class BerserkerManager : MonoBehaviourPunCallbacks
 
         // The five original particle children are disabled. Replacements are created at the same
         // positions and sibling indexes 0 to 4, so index-based lookups still find a particle in
-        // each slot.
+        // each slot. Each replacement inserted moves the originals one index up, so original i is
+        // read at index 2 × i.
         enemy.GetChild(0).GetChild(0).gameObject.SetActive(false);
         enemy.GetChild(0).GetChild(1).gameObject.SetActive(false);
         enemy.GetChild(0).GetChild(2).gameObject.SetActive(false);
@@ -671,7 +676,7 @@ internal class BerserkerManager : MonoBehaviourPunCallbacks
         });
         particleBreath.GetComponent<ParentConstraint>().translationAtRest = new Vector3(0.0f, 1.826f, -2.702927f);
 
-        GameObject particleBreathFast = Instantiate(particleBreathFastPrefab, enemy.GetChild(0).GetChild(1).position, enemy.GetChild(0).GetChild(1).rotation, enemy.GetChild(0));
+        GameObject particleBreathFast = Instantiate(particleBreathFastPrefab, enemy.GetChild(0).GetChild(2).position, enemy.GetChild(0).GetChild(2).rotation, enemy.GetChild(0));
         particleBreathFast.transform.SetSiblingIndex(1);
         particleBreathFast.GetComponent<ParentConstraint>().SetSource(0, new ConstraintSource
         {
@@ -680,7 +685,7 @@ internal class BerserkerManager : MonoBehaviourPunCallbacks
         });
         particleBreathFast.GetComponent<ParentConstraint>().translationAtRest = new Vector3(0.0f, 1.826f, -2.702927f);
 
-        GameObject particleBreathConstant = Instantiate(particleBreathConstantPrefab, enemy.GetChild(0).GetChild(2).position, enemy.GetChild(0).GetChild(2).rotation, enemy.GetChild(0));
+        GameObject particleBreathConstant = Instantiate(particleBreathConstantPrefab, enemy.GetChild(0).GetChild(4).position, enemy.GetChild(0).GetChild(4).rotation, enemy.GetChild(0));
         particleBreathConstant.transform.SetSiblingIndex(2);
         particleBreathConstant.GetComponent<ParentConstraint>().SetSource(0, new ConstraintSource
         {
@@ -690,10 +695,10 @@ internal class BerserkerManager : MonoBehaviourPunCallbacks
         particleBreathConstant.GetComponent<ParentConstraint>().translationAtRest = new Vector3(0.0f, 1.826f, -2.702927f);
         
 
-        GameObject particleFootstepShapeRight = Instantiate(particleFootstepShapeRightPrefab, enemy.GetChild(0).GetChild(3).position, enemy.GetChild(0).GetChild(3).rotation, enemy.GetChild(0));
+        GameObject particleFootstepShapeRight = Instantiate(particleFootstepShapeRightPrefab, enemy.GetChild(0).GetChild(6).position, enemy.GetChild(0).GetChild(6).rotation, enemy.GetChild(0));
         particleFootstepShapeRight.transform.SetSiblingIndex(3);
 
-        GameObject particleFootstepShapeLeft = Instantiate(particleFootstepShapeLeftPrefab, enemy.GetChild(0).GetChild(4).position, enemy.GetChild(0).GetChild(4).rotation, enemy.GetChild(0));
+        GameObject particleFootstepShapeLeft = Instantiate(particleFootstepShapeLeftPrefab, enemy.GetChild(0).GetChild(8).position, enemy.GetChild(0).GetChild(8).rotation, enemy.GetChild(0));
         particleFootstepShapeLeft.transform.SetSiblingIndex(4);
 
         // EnemyHiddenAnim still points at the disabled originals, so every reference is moved to
@@ -713,4 +718,8 @@ public class BerserkerController : MonoBehaviourPun
     /// StartBerserker sets this to true to mark the enemy as a berserker.
     /// </summary>
     public bool isBerserkerFlag = false; // default berserk is off
+    /// <summary>
+    /// The aura SetBerserkerSmoke made for this berserker; Update stops and plays it.
+    /// </summary>
+    public ParticleSystem berserkerParticlesObjPS;
 }

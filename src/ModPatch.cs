@@ -15,6 +15,7 @@ internal class ModPatch
     public static int startingLevel = 9;
     public static int minHealth = 400, maxHealth = 5000;
     public static int berserkerHealth = 2000;
+    public static int baseBerserkerHealth = 2000; // the setting; berserkerHealth holds this level's scaled health
     public static bool enableHealthScaling = true;
     public static int healthScalingFactor = 20;
     public static bool berserkerUnkillable = false;
@@ -96,7 +97,7 @@ internal class ModPatch
 
                     if (enableHealthScaling)
                     {
-                        berserkerHealth = CalculateHealthScaling(berserkerHealth);
+                        berserkerHealth = CalculateHealthScaling(baseBerserkerHealth);
                     }
                     currentBerserkerValuable = CalculateOrbValue(berserkerHealth);
                     // The chance grows per level past the start and is clamped to 0..100. For
@@ -105,31 +106,31 @@ internal class ModPatch
 
                     if (showDebugLogs) BerserkerEnemies.Log.Info($"Current level: {RunManager.instance.levelsCompleted + 1} - Base chance: {berserkerSpawnChance}% - Level chance: {spawnChance}%");
 
-                    int countBerserkers = 0;
+                    int countBerserkers = 0, berserkersAllowed = maxBerserkersAllowed;
                     if (enableBerserkerScaling)
                     {
-                        maxBerserkersAllowed = GetScalingBerserkers();
-                        if (showDebugLogs) BerserkerEnemies.Log.Info($"Level {RunManager.instance.levelsCompleted + 1} allows {maxBerserkersAllowed} berserker(s) out of {maxScalingBerserkers} maximum.");
+                        berserkersAllowed = GetScalingBerserkers();
+                        if (showDebugLogs) BerserkerEnemies.Log.Info($"Level {RunManager.instance.levelsCompleted + 1} allows {berserkersAllowed} berserker(s) out of {maxScalingBerserkers} maximum.");
                     }
 
                     List<EnemyParent> spawnedEnemies = EnemyDirector.instance.enemiesSpawned;
                     foreach (EnemyParent __instance2 in spawnedEnemies)
                     {
-                        if (countBerserkers < maxBerserkersAllowed)
+                        if (countBerserkers < berserkersAllowed)
                         {
-                            // The int overload of Random.Range yields 0..99. Combined with <=, a
-                            // chance of 0 still passes on a roll of 0.
+                            // The int overload of Random.Range yields 0..99, so a roll below the
+                            // chance passes that percentage of the time and a chance of 0 never does.
                             float chanceOfBerserk = Random.Range(0, 100);
                             // When forced scaling is on, the roll is ignored. Every listed enemy
                             // becomes a berserker until the allowed count is reached.
                             if (enableBerserkerScaling && forceSpawnWhenScaling) spawnChance = 100f;
                             if (showDebugLogs)
                             {
-                                if (enableBerserkerScaling && forceSpawnWhenScaling) BerserkerEnemies.Log.Info($"Enemy: {__instance2.enemyName} - Chance: Ignoring chance of spawn. Bypass by Increment is enabled - Berserker? {chanceOfBerserk <= spawnChance && enemyTypes.Contains(__instance2.enemyName)} - Is in list? {enemyTypes.Contains(__instance2.enemyName)}");
-                                else BerserkerEnemies.Log.Info($"Enemy: {__instance2.enemyName} - Chance {chanceOfBerserk}% of {spawnChance}% - Berserker? {chanceOfBerserk <= spawnChance && enemyTypes.Contains(__instance2.enemyName)} - Is in list? {enemyTypes.Contains(__instance2.enemyName)}");
+                                if (enableBerserkerScaling && forceSpawnWhenScaling) BerserkerEnemies.Log.Info($"Enemy: {__instance2.enemyName} - Chance: Ignoring chance of spawn. Bypass by Increment is enabled - Berserker? {chanceOfBerserk < spawnChance && enemyTypes.Contains(__instance2.enemyName)} - Is in list? {enemyTypes.Contains(__instance2.enemyName)}");
+                                else BerserkerEnemies.Log.Info($"Enemy: {__instance2.enemyName} - Chance {chanceOfBerserk}% of {spawnChance}% - Berserker? {chanceOfBerserk < spawnChance && enemyTypes.Contains(__instance2.enemyName)} - Is in list? {enemyTypes.Contains(__instance2.enemyName)}");
                             }
                             
-                            if (chanceOfBerserk <= spawnChance && enemyTypes.Contains(__instance2.enemyName))
+                            if (chanceOfBerserk < spawnChance && enemyTypes.Contains(__instance2.enemyName))
                             {
                                 BerserkerEnemies.Log.Info("Berserker Spawned!");
                                 _berserkerChosen = __instance2;
@@ -182,7 +183,7 @@ internal class ModPatch
                                 if (containModded && _berserkerChosen.enemyName == "Soldier")
                                 {
                                     // Ghosts are flagged and started with the same health, and
-                                    // they do not count toward maxBerserkersAllowed.
+                                    // they do not count toward the allowed berserkers.
                                     // _berserkerChosen ends up pointing at the last ghost.
                                     var ghostSpawned = EnemyDirector.instance.enemiesSpawned.Where(ghost => ghost.enemyName == "Soldier Ghost").ToList();
 

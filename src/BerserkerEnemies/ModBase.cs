@@ -174,7 +174,7 @@ public class ModBase : BaseUnityPlugin
             2000,
             new ConfigDescription("Base health of the Berserker.", new AcceptableValueRange<int>(ModPatch.minHealth, ModPatch.maxHealth))
         );
-        ModPatch.berserkerHealth = config_BerserkerHealth.Value;
+        ModPatch.berserkerHealth = ModPatch.baseBerserkerHealth = config_BerserkerHealth.Value;
 
         config_EnableHealthScaling = Config.Bind(
             "Health Settings",

@@ -32,7 +32,7 @@ public class LevelTests
         (ModPatch.berserkerSpawnChance, ModPatch.enableBerserkerScaling, ModPatch.forceSpawnWhenScaling) = (0f, true, true);
         // Level 29 from level 9 in steps of 10: 1 + 2 berserkers, within the 3 allowed by scaling.
         Assert.Equal(3, Level(29, "Animal", "Chef", "Robe", "Clown", "Rugrat").Count(IsBerserker));
-        ModPatch.maxBerserkersAllowed = 1; // the level above kept its scaled count
+        // The next level scales from the setting again, not from the level above: 1 + 1.
         Assert.Equal(2, Level(28, "Animal", "Chef", "Robe").Count(IsBerserker));
     }
 
@@ -41,6 +41,7 @@ public class LevelTests
     {
         ModPatch.enableHealthScaling = true;
         Assert.Equal(2000 + 3 * 1 * 10, Health(Level(12, "Animal")[0]).healthCurrent);
+        Assert.Equal(2000 + 4 * 1 * 10, Health(Level(13, "Animal")[0]).healthCurrent);
     }
 
     [Fact]

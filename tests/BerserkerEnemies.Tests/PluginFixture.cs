@@ -57,7 +57,7 @@ internal static class World
     /// <summary>The plugin's settings at their defaults, but a certain spawn chance; singleplayer.</summary>
     public static void Reset()
     {
-        (ModPatch.enableBerserker, ModPatch.startingLevel, ModPatch.berserkerHealth, ModPatch.healthScalingFactor) = (true, 9, 2000, 10);
+        (ModPatch.enableBerserker, ModPatch.startingLevel, ModPatch.berserkerHealth, ModPatch.baseBerserkerHealth, ModPatch.healthScalingFactor) = (true, 9, 2000, 2000, 10);
         (ModPatch.enableHealthScaling, ModPatch.berserkerUnkillable, ModPatch.canBeStunned) = (false, false, true);
         (ModPatch.maxBerserkersAllowed, ModPatch.berserkerSpawnChance, ModPatch.berserkerSpawnChancePerLevel) = (1, 100f, 0f);
         (ModPatch.enableBerserkerScaling, ModPatch.forceSpawnWhenScaling, ModPatch.enableFreddyFazbear) = (false, false, true);
