@@ -58,8 +58,9 @@ public class OrbTests
     public void AuraStopsWhileTheSpewerSpews()
     {
         // The second Spewer is no berserker: its spewing leaves the first one's aura alone.
-        EnemyParent spewer = Level(12, "Spewer", "Spewer")[0];
-        EnemyDirector.instance.enemiesSpawned[1].Enemy.GetComponent<EnemySlowMouth>().currentState = EnemySlowMouth.State.SpewAttack;
+        var spewers = Level(12, "Spewer", "Spewer");
+        EnemyParent spewer = spewers[0];
+        spewers[1].Enemy.GetComponent<EnemySlowMouth>().currentState = EnemySlowMouth.State.SpewAttack;
         var mouth = spewer.Enemy.GetComponent<EnemySlowMouth>();
         foreach (var (state, playing) in new[] { (EnemySlowMouth.State.SpewAttack, false), (EnemySlowMouth.State.Idle, true), (EnemySlowMouth.State.SpewImpact, false) })
         {
