@@ -147,14 +147,14 @@ internal class BerserkerManager : MonoBehaviourPunCallbacks
                                 // If got the enemy script, and its parent is active
                                 if (enemyScript != null && enemyScript.transform.parent.gameObject.activeInHierarchy)
                                 {
-                                    EnemySlowMouth enemyScript_ = enemyScript.GetComponent<EnemySlowMouth>();
+                                    EnemySlowMouth slowMouth = enemyScript.GetComponent<EnemySlowMouth>();
 
                                     // While spewer is shooting (firing, shooting), stop the effects
                                     if (berserkerParticlesObjPS != null)
                                     {
                                         // The aura is hidden during the spew attack and impact
                                         // states, and played again in any other state.
-                                        if (enemyScript_.currentState == State.SpewAttack || enemyScript_.currentState == State.SpewImpact)
+                                        if (slowMouth.currentState == State.SpewAttack || slowMouth.currentState == State.SpewImpact)
                                         {
                                             if (berserkerParticlesObjPS.isPlaying)
                                             {

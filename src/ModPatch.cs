@@ -114,30 +114,30 @@ internal class ModPatch
                     }
 
                     List<EnemyParent> spawnedEnemies = EnemyDirector.instance.enemiesSpawned;
-                    foreach (EnemyParent __instance2 in spawnedEnemies)
+                    foreach (EnemyParent enemy in spawnedEnemies)
                     {
                         if (countBerserkers < berserkersAllowed)
                         {
                             // The int overload of Random.Range yields 0..99, so a roll below the
                             // chance passes that percentage of the time and a chance of 0 never does.
-                            float chanceOfBerserk = Random.Range(0, 100);
+                            float roll = Random.Range(0, 100);
                             // When forced scaling is on, the roll is ignored. Every listed enemy
                             // becomes a berserker until the allowed count is reached.
                             if (enableBerserkerScaling && forceSpawnWhenScaling) spawnChance = 100f;
                             if (showDebugLogs)
                             {
-                                if (enableBerserkerScaling && forceSpawnWhenScaling) BerserkerEnemies.Log.Info($"Enemy: {__instance2.enemyName} - Chance: Ignoring chance of spawn. Bypass by Increment is enabled - Berserker? {chanceOfBerserk < spawnChance && enemyTypes.Contains(__instance2.enemyName)} - Is in list? {enemyTypes.Contains(__instance2.enemyName)}");
-                                else BerserkerEnemies.Log.Info($"Enemy: {__instance2.enemyName} - Chance {chanceOfBerserk}% of {spawnChance}% - Berserker? {chanceOfBerserk < spawnChance && enemyTypes.Contains(__instance2.enemyName)} - Is in list? {enemyTypes.Contains(__instance2.enemyName)}");
+                                if (enableBerserkerScaling && forceSpawnWhenScaling) BerserkerEnemies.Log.Info($"Enemy: {enemy.enemyName} - Chance: Ignoring chance of spawn. Bypass by Increment is enabled - Berserker? {roll < spawnChance && enemyTypes.Contains(enemy.enemyName)} - Is in list? {enemyTypes.Contains(enemy.enemyName)}");
+                                else BerserkerEnemies.Log.Info($"Enemy: {enemy.enemyName} - Chance {roll}% of {spawnChance}% - Berserker? {roll < spawnChance && enemyTypes.Contains(enemy.enemyName)} - Is in list? {enemyTypes.Contains(enemy.enemyName)}");
                             }
                             
-                            if (chanceOfBerserk < spawnChance && enemyTypes.Contains(__instance2.enemyName))
+                            if (roll < spawnChance && enemyTypes.Contains(enemy.enemyName))
                             {
                                 BerserkerEnemies.Log.Info("Berserker Spawned!");
-                                _berserkerChosen = __instance2;
+                                _berserkerChosen = enemy;
                                 // The sibling index under the enemy parent is the identifier sent
                                 // to every client, so all peers must share the same spawn
                                 // hierarchy order.
-                                enemyIndexes.Add(__instance2.transform.GetSiblingIndex());
+                                enemyIndexes.Add(enemy.transform.GetSiblingIndex());
                                 
                                 // DespawnPrefix reads this flag to decide whether to replace the
                                 // normal despawn. SpawnRPCPostfix ensures the component exists by
@@ -153,7 +153,7 @@ internal class ModPatch
                                         // StartBerserker goes to all clients including the master.
                                         // The stun, unkillable and orb settings go only to others,
                                         // because the master already holds its own values.
-                                        p.RPC("StartBerserker", RpcTarget.All, berserkerHealth, __instance2.transform.GetSiblingIndex()); // Berserk all-clients
+                                        p.RPC("StartBerserker", RpcTarget.All, berserkerHealth, enemy.transform.GetSiblingIndex()); // Berserk all-clients
                                         p.RPC("GetCanBeStunnedFromMaster", RpcTarget.Others, canBeStunned);
                                         p.RPC("GetUnkillableVariableFromMaster", RpcTarget.Others, berserkerUnkillable);
                                         p.RPC("GetOrbValuableFromMaster", RpcTarget.Others, currentBerserkerValuable.Item1, currentBerserkerValuable.Item2);
@@ -163,11 +163,11 @@ internal class ModPatch
                                     {
                                         if (SemiFunc.IsMasterClient())
                                         {
-                                            BerserkerEnemies.Log.Info($"Berserker: {__instance2.enemyName} - Health: {berserkerHealth} - Unkillable? {berserkerUnkillable} - Can be stunned? {canBeStunned} - Orb value range: {currentBerserkerValuable.Item2} - {currentBerserkerValuable.Item1}");
+                                            BerserkerEnemies.Log.Info($"Berserker: {enemy.enemyName} - Health: {berserkerHealth} - Unkillable? {berserkerUnkillable} - Can be stunned? {canBeStunned} - Orb value range: {currentBerserkerValuable.Item2} - {currentBerserkerValuable.Item1}");
                                         }
                                         else
                                         {
-                                            BerserkerEnemies.Log.Info($"Berserker: {__instance2.enemyName} - Health: {berserkerHealth} - Unkillable? {_masterUnkillable} - Can be stunned? {_masterCanBeStunned} - Orb value range: {_orbValue.Item2} - {_orbValue.Item1}");
+                                            BerserkerEnemies.Log.Info($"Berserker: {enemy.enemyName} - Health: {berserkerHealth} - Unkillable? {_masterUnkillable} - Can be stunned? {_masterCanBeStunned} - Orb value range: {_orbValue.Item2} - {_orbValue.Item1}");
                                         }
                                     }
                                 }
@@ -175,8 +175,8 @@ internal class ModPatch
                                 {
                                     // In singleplayer the manager is called directly, since no
                                     // PhotonView RPC round trip is needed.
-                                    berserkerScript.StartBerserker(berserkerHealth, __instance2.transform.GetSiblingIndex());
-                                    if (showDebugLogs) BerserkerEnemies.Log.Info($"Berserker: {__instance2.enemyName} - Health: {berserkerHealth} - Unkillable? {berserkerUnkillable} - Can be stunned? {canBeStunned} - Orb value range: {currentBerserkerValuable.Item2} - {currentBerserkerValuable.Item1}");
+                                    berserkerScript.StartBerserker(berserkerHealth, enemy.transform.GetSiblingIndex());
+                                    if (showDebugLogs) BerserkerEnemies.Log.Info($"Berserker: {enemy.enemyName} - Health: {berserkerHealth} - Unkillable? {berserkerUnkillable} - Can be stunned? {canBeStunned} - Orb value range: {currentBerserkerValuable.Item2} - {currentBerserkerValuable.Item1}");
                                 }
 
                                 // A berserker modded Soldier also turns its Soldier Ghosts into berserkers.
@@ -187,17 +187,17 @@ internal class ModPatch
                                     // _berserkerChosen ends up pointing at the last ghost.
                                     var ghostSpawned = EnemyDirector.instance.enemiesSpawned.Where(ghost => ghost.enemyName == "Soldier Ghost").ToList();
 
-                                    foreach (EnemyParent __instance3 in ghostSpawned)
+                                    foreach (EnemyParent soldierGhost in ghostSpawned)
                                     {
-                                        _berserkerChosen = __instance3;
-                                        enemyIndexes.Add(__instance3.transform.GetSiblingIndex());
+                                        _berserkerChosen = soldierGhost;
+                                        enemyIndexes.Add(soldierGhost.transform.GetSiblingIndex());
                                         _berserkerChosen.GetComponent<BerserkerController>().isBerserkerFlag = true;
 
                                         if (SemiFunc.IsMultiplayer())
                                         {
                                             if (p != null)
                                             {
-                                                p.RPC("StartBerserker", RpcTarget.All, berserkerHealth, __instance3.transform.GetSiblingIndex()); // Berserk all-clients
+                                                p.RPC("StartBerserker", RpcTarget.All, berserkerHealth, soldierGhost.transform.GetSiblingIndex()); // Berserk all-clients
                                                 p.RPC("GetCanBeStunnedFromMaster", RpcTarget.Others, canBeStunned);
                                                 p.RPC("GetUnkillableVariableFromMaster", RpcTarget.Others, berserkerUnkillable);
                                                 p.RPC("GetOrbValuableFromMaster", RpcTarget.Others, currentBerserkerValuable.Item1, currentBerserkerValuable.Item2);
@@ -205,7 +205,7 @@ internal class ModPatch
                                         }
                                         else
                                         {
-                                            berserkerScript.StartBerserker(berserkerHealth, __instance3.transform.GetSiblingIndex());
+                                            berserkerScript.StartBerserker(berserkerHealth, soldierGhost.transform.GetSiblingIndex());
                                         }
                                     }
                                 }
@@ -246,20 +246,20 @@ internal class ModPatch
     {
         if (enableBerserker)
         {
-            var berserkerCheckFlag = __instance.GetComponent<BerserkerController>();
-            if (berserkerCheckFlag == null)
+            var berserkerController = __instance.GetComponent<BerserkerController>();
+            if (berserkerController == null)
             {
                 // Enemies despawning before SpawnRPC ran still get a controller. A fresh one is
                 // never flagged, so it falls through to the original despawn.
-                berserkerCheckFlag = __instance.gameObject.AddComponent<BerserkerController>();
+                berserkerController = __instance.gameObject.AddComponent<BerserkerController>();
                 if (showDebugLogs) BerserkerEnemies.Log.Info($"BerserkerController added to enemy {__instance.enemyName}!");
             }
 
             if (berserkerScript)
             {
-                if (berserkerCheckFlag != null)
+                if (berserkerController != null)
                 {
-                    if (berserkerCheckFlag.isBerserkerFlag)
+                    if (berserkerController.isBerserkerFlag)
                     {
                         // On non-master clients the berserker despawn is suppressed. The master
                         // performs it and broadcasts DespawnRPC to everyone.
@@ -311,11 +311,11 @@ internal class ModPatch
 
                             var enemyHasHealthField = AccessTools.Field(typeof(Enemy), "HasHealth");
                             var enemyHealth = CurrentEnemy.GetComponent<EnemyHealth>();
-                            var enemyCurrentHealth = AccessTools.Field(typeof(EnemyHealth), "healthCurrent");
+                            var enemyCurrentHealthField = AccessTools.Field(typeof(EnemyHealth), "healthCurrent");
                             // The special orb drops only for a real kill: the enemy has health and
                             // it is at or below zero. Other despawns just return false after
                             // DespawnRPC.
-                            if ((bool)enemyHasHealthField.GetValue(CurrentEnemy) && (int)enemyCurrentHealth.GetValue(enemyHealth) <= 0)
+                            if ((bool)enemyHasHealthField.GetValue(CurrentEnemy) && (int)enemyCurrentHealthField.GetValue(enemyHealth) <= 0)
                             {
                                 GameObject valuableObject = _assetBundle.LoadAsset<GameObject>("Enemy Valuable - Berserker");
 
@@ -472,16 +472,16 @@ internal class ModPatch
     /// </summary>
     public static T GetComponentInMainParent<T>(Transform obj) where T : Component
     {
-        var _comparison = obj.parent;
+        var ancestor = obj.parent;
         T foundComponent = null;
-        while (_comparison != null)
+        while (ancestor != null)
         {
-            T parentComponent = _comparison.GetComponent<T>();
+            T parentComponent = ancestor.GetComponent<T>();
             if (parentComponent != null)
             {
                 foundComponent = parentComponent;
             }
-            _comparison = _comparison.parent;
+            ancestor = ancestor.parent;
         }
         return foundComponent;
     }

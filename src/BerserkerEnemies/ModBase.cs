@@ -66,7 +66,7 @@ public class ModBase : BaseUnityPlugin
     public static ConfigEntry<bool> config_enableFreddyFazbear;
     public static ConfigEntry<bool> config_enableBaldi;
     public static ConfigEntry<bool> config_enableZeldaMoon;
-    public static ConfigEntry<bool> config_enableRetermninator;
+    public static ConfigEntry<bool> config_enableReterminator;
     public static ConfigEntry<bool> config_enableRollinGiant;
     public static ConfigEntry<bool> config_enableMCZombie;
     public static ConfigEntry<bool> config_enableDrillerKiller;
@@ -350,10 +350,10 @@ public class ModBase : BaseUnityPlugin
         if (files.Contains("RETEMINATOR.repobundle"))
         {
             ModPatch.containModded = true;
-            config_enableRetermninator = Config.Bind("RETERMINATOR", "Robot", true);
+            config_enableReterminator = Config.Bind("RETERMINATOR", "Robot", true);
             // The key is matched against "RETEMINATOR.repobundle" exactly as spelled; the section
             // name is spelled differently and does not affect detection.
-            ModPatch.enableRobot = config_enableRetermninator.Value;
+            ModPatch.enableRobot = config_enableReterminator.Value;
         }
         if (files.Contains("Rolling_Giant_Enemy.repobundle"))
         {
