@@ -343,7 +343,7 @@ internal class ModPatch
 
                                 // This edits the preset asset loaded from the bundle, so the
                                 // change applies to every orb that references that preset.
-                                var newPreset = _assetBundle.LoadAsset<ScriptableObject>("Value - Berserker") as Value;
+                                var newPreset = _assetBundle.LoadAsset<Value>("Value - Berserker");
                                 newPreset.valueMax = localOrbValue.Item1;
                                 newPreset.valueMin = localOrbValue.Item2;
                                 if (!canBeStunned)
@@ -396,9 +396,8 @@ internal class ModPatch
     /// </summary>
     public static int CalculateHealthScaling(int _berserkerHealth)
     {
-        var _healthScaling = _berserkerHealth + (RunManager.instance.levelsCompleted + 1 - startingLevel) *
-                             (SemiFunc.PlayerGetAll().Count * healthScalingFactor);
-        return _healthScaling;
+        return _berserkerHealth + (RunManager.instance.levelsCompleted + 1 - startingLevel) *
+               (SemiFunc.PlayerGetAll().Count * healthScalingFactor);
     }
 
     /// <summary>
