@@ -27,12 +27,6 @@ internal class BerserkerManager : MonoBehaviourPunCallbacks
     public static BerserkerManager instance;
     public EnemyParent berserkerChosen;
     static Transform berserkerChosenTransform;
-    /// <summary>
-    /// This is shared by every berserker. SetBerserkerSmoke overwrites it, so it always refers to
-    /// the aura created most recently. Update reads each enemy's own aura from its
-    /// BerserkerController instead.
-    /// </summary>
-    static ParticleSystem berserkerParticlesObjPS;
 
     /// <summary>
     /// Holds berserker setups that arrive by RPC before the level has finished generating. The
@@ -537,8 +531,7 @@ internal class BerserkerManager : MonoBehaviourPunCallbacks
         GameObject BerserkerParticlesObj = UnityEngine.Object.Instantiate(berserkerParticles);
 
         // Berserker particle system type variable
-        berserkerParticlesObjPS = BerserkerParticlesObj.GetComponent<ParticleSystem>();
-        enemy.GetComponent<BerserkerController>().berserkerParticlesObjPS = berserkerParticlesObjPS;
+        enemy.GetComponent<BerserkerController>().berserkerParticlesObjPS = BerserkerParticlesObj.GetComponent<ParticleSystem>();
 
         // Set parent and position of Berserker particles
         if (berserkerParticleParent != null)
